@@ -94,9 +94,7 @@ namespace NameTwister
 			// Add contents of cursor to ListView
 			string[] paths = (string[])data;
 			foreach (string path in paths) {
-				// Only the dropped paths themselves are compared against the list; files found
-				// inside a dropped folder are added without this check.
-				if (!strings.Contains(path)) DropPath(path);
+				DropPath(path, strings);
 			}
 			
 			UpdateButtons();
@@ -107,26 +105,29 @@ namespace NameTwister
 		 * If the path is a directory, then all of the contents of that folder.
 		 * That includes all the files in that folder, and all of its subdirectories.
 		 * @param path	Path to file or directory
+		 * @param listed	Paths of the files already listed
 		 */
-		private void DropPath(string path)
+		private void DropPath(string path, StringCollection listed)
 		{
 			if (Directory.Exists(path)) {
 				// Files of a folder are added before recursing into its subfolders.
 				foreach (string file in Directory.GetFiles(path)) {
-					DropFile(file);
+					DropFile(file, listed);
 				}
 				foreach (string dir in Directory.GetDirectories(path)) {
-					DropPath(dir);
+					DropPath(dir, listed);
 				}
 			} else {
-				DropFile(path);
+				DropFile(path, listed);
 			}
 		}
 		
-		/** Adds a path to the listview */
-		private void DropFile(string path)
+		/** Adds a path to the listview, unless it is already listed */
+		private void DropFile(string path, StringCollection listed)
 		{
 			FileInfo f = new FileInfo(path);
+			if (listed.Contains(f.FullName)) return;
+			listed.Add(f.FullName);
 			// Both name columns start equal, so a new row counts as unchanged until UpdateFileList
 			// computes its target.
 			ListViewItem item = new ListViewItem(new string[]{f.Name, f.Name, f.DirectoryName});
@@ -288,7 +289,7 @@ namespace NameTwister
 					f.TargetName = f.SourceName;
 					f.LowlightTarget();
 				}
-				UpdateToolTip(_lstFiles.Items.Count, 0, 0);
+				UpdateToolTip(0, _lstFiles.Items.Count, 0);
 				return;
 			}
 			

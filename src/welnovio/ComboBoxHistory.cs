@@ -80,9 +80,10 @@ namespace welnovio {
         //--------------------------------------------------------------------
         private void OnKeyDown(object sender, KeyEventArgs e) {
             // Only while the list is open, so Delete in the closed box still edits text. The
-            // removal reaches the stored collection on the next SaveHistory.
+            // removal reaches the stored collection at once, as adding does.
             if( this.DroppedDown  &&  e.KeyCode == Keys.Delete ) {
                 this.Items.Remove( this.SelectedItem );
+                SaveHistory();
             }
         }
 

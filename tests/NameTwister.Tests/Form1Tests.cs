@@ -120,10 +120,11 @@ public class Form1Tests : IDisposable
 		Assert.Equal(DragDropEffects.Move, enter.Effect);
 
 		Drop(_dir);
-		Drop(top);
+		Drop(top, _dir);
 
 		Assert.Equal(new[] { "a.txt", "b.txt" }, CurrentNames());
 		Assert.Equal(Path.Combine(_dir, "sub"), Files.Items[1].SubItems[2].Text);
+		Assert.Equal("2 files: 0 will be renamed, 2 names will not change, 0 conflicts", ToolTip);
 		Assert.False(Apply.Enabled);
 		Source.Text = "a";
 		Assert.True(Apply.Enabled && OK.Enabled);
@@ -280,13 +281,21 @@ public class Form1Tests : IDisposable
 	}
 
 	[Fact]
-	public void HistoryKeepsNewestFirstWithoutRepeats()
+	public void HistoryKeepsNewestFirstWithoutRepeatsAndForgetsDeleted()
 	{
 		Type(Source, "x");
 		Type(Source, "y");
 		Type(Source, "x");
-
 		Assert.Equal(new object[] { "y", "x" }, Source.Items.Cast<object>());
-		Assert.Equal(new[] { "y", "x" }, Settings.Default.HistorySource.Cast<string>());
+
+		Source.DroppedDown = true;
+		Source.SelectedItem = "y";
+		typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Source, new object[] { new KeyEventArgs(Keys.Delete) });
+		Source.DroppedDown = false;
+		Source.Text = "x";
+		_form.Close();
+
+		Settings.Default.Reload();
+		Assert.Equal(new[] { "x" }, Settings.Default.HistorySource.Cast<string>());
 	}
 }
