@@ -68,8 +68,9 @@ namespace NameTwister
 		{
 			// Only accept drop if it contains files
 			if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
-				// Without this the effect stays None and the drop is refused.
-				e.Effect = DragDropEffects.Move;
+				// Without this the effect stays None and the drop is refused. Copy, as the files
+				// are only listed: the source keeps them.
+				e.Effect = DragDropEffects.Copy;
 			}
 		}
 		

@@ -10,7 +10,8 @@ namespace welnovio {
     /// </summary>
     class ComboBoxHistory :ComboBox {
 
-        StringCollection _history;
+        // Until LoadHistory hands in the stored collection, the history is kept in this one.
+        StringCollection _history = new StringCollection();
 
         public ComboBoxHistory() {
             this.Validated	+= new EventHandler(OnValidated);
@@ -34,8 +35,8 @@ namespace welnovio {
             // StringCollection.Contains compares with case, so "Abc" and "abc" are both kept.
             string	_str = this.Text;
 
-            // If _str is already registered in the history, do nothing
-            if( _history.Contains( _str ) ) {
+            // If _str is empty or already registered in the history, do nothing
+            if( _str.Length == 0  ||  _history.Contains( _str ) ) {
                 return;
             }
 

@@ -116,7 +116,7 @@ public class Form1Tests : IDisposable
 		Make(Path.Combine("sub", "b.txt"));
 		DragEventArgs enter = Drag(new[] { _dir });
 		Call("OnDragEnter", _form, enter);
-		Assert.Equal(DragDropEffects.Move, enter.Effect);
+		Assert.Equal(DragDropEffects.Copy, enter.Effect);
 
 		Drop(_dir);
 		Drop(top, _dir);
@@ -296,5 +296,12 @@ public class Form1Tests : IDisposable
 
 		Settings.Default.Reload();
 		Assert.Equal(new[] { "x" }, Settings.Default.HistorySource.Cast<string>());
+
+		// A box with no history loaded still records what was typed
+		using (welnovio.ComboBoxHistory unloaded = new welnovio.ComboBoxHistory()) {
+			unloaded.Text = "z";
+			unloaded.OnValidated(unloaded, EventArgs.Empty);
+			Assert.Equal(new object[] { "z" }, unloaded.Items.Cast<object>());
+		}
 	}
 }
