@@ -405,11 +405,10 @@ namespace NameTwister
 			string start = f.TargetName.Substring(0, nPos);
 			
 			// Parse contiguous set of # characters
-			string end = string.Empty;
 			// Only the first run of '#' is replaced, and the run length sets the minimum digit
 			// count. "IMG_###.jpg" with 7 gives "IMG_007.jpg". "x##" with 1234 gives "x1234". A
 			// later separate '#' stays in the name.
-			end = f.TargetName.Substring(nPos);
+			string end = f.TargetName.Substring(nPos);
 			int extraCount = 0;
 			while (end.StartsWith("#")) {
 				end = end.Remove(0,1);
